@@ -112,6 +112,16 @@ namespace FTP_Manager
         {
             InitializeComponent();
 
+            // MenuItem.IsEnabled is read-only to XAML, so the toolbar items start off here.
+            toolBarButtonCreateFolder.IsEnabled = false;
+            toolBarButtonCopy.IsEnabled = false;
+            toolBarButtonCut.IsEnabled = false;
+            toolBarButtonPaste.IsEnabled = false;
+            toolBarButtonDelete.IsEnabled = false;
+            toolBarButtonDownload.IsEnabled = false;
+            toolBarButtonUpload.IsEnabled = false;
+            toolBarButtonUploadFolder.IsEnabled = false;
+
             // Load credentials
             _ftpClient.Credentials = LoginPage.Load();
 
@@ -591,7 +601,7 @@ namespace FTP_Manager
 
             var item = _ftpView.FileSystemView.Items[_ftpView.FileSystemView.Items.IndexOf(_ftpView.FileSystemView.SelectedItem)];
 
-            if (item.Type == FileSystemItem.ItemType.Directory)
+            if (item.Type == FileSystemItem.ItemType.Folder)
             {
                 Navigate(item.FullName);
             }

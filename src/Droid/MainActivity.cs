@@ -1,8 +1,5 @@
 using Android.App;
 using Android.Content.PM;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using Android.OS;
 using Android.Support.V4.Content;
 using Android.Support.V4.App;
@@ -10,7 +7,7 @@ using Android.Support.V7.App;
 
 namespace FTP_Manager.Droid
 {
-    [Activity(Icon = "@drawable/icon",
+    [Activity(Icon = "@drawable/icon", MainLauncher = true,
         Theme = "@style/MainTheme", NoHistory = true,
         ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity

@@ -219,7 +219,7 @@ namespace FTP_Manager.Pages {
             __label1.SetValue(Label.TextProperty, "Login");
             __label1.SetValue(Label.TextColorProperty, Color.White);
             __stackLayout3.Children.Add(__label1);
-            __stackLayout2.SetValue(Layout.PaddingProperty, new Thickness(5D));
+            __stackLayout2.SetValue(global::Xamarin.Forms.Layout.PaddingProperty, new Thickness(5D));
             __label2.SetValue(View.MarginProperty, new Thickness(3D, 0D, 0D, 0D));
             __label2.SetValue(Label.TextProperty, "Login:");
             __stackLayout4.Children.Add(__label2);

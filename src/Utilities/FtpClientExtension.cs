@@ -53,11 +53,11 @@ namespace FTP_Manager.Utilities
 
                 try
                 {
-                    client.DownloadAsync(tempFile, item.Path, token, new Progress<double>()).Wait();
+                    client.DownloadAsync(tempFile, item.Path, 0, new Progress<FtpProgress>(), token).Wait();
                     
                     tempFile.Position = 0;
 
-                    client.UploadAsync(tempFile, filePath, FtpExists.Overwrite, false, token, new Progress<double>()).Wait();
+                    client.UploadAsync(tempFile, filePath, FtpRemoteExists.Overwrite, false, new Progress<FtpProgress>(), token).Wait();
                 }
                 catch (Exception e)
                 {
@@ -79,12 +79,12 @@ namespace FTP_Manager.Utilities
 
                 try
                 {                    
-                    client.DownloadAsync(file, item.Path, token, new Progress<double>()).Wait();                    
+                    client.DownloadAsync(file, item.Path, 0, new Progress<FtpProgress>(), token).Wait();                    
                  
                     file.Position = 0;
 
                     //Send file in FTP server
-                    client.UploadAsync(file, filePath, FtpExists.Overwrite, false, token, new Progress<double>()).Wait();
+                    client.UploadAsync(file, filePath, FtpRemoteExists.Overwrite, false, new Progress<FtpProgress>(), token).Wait();
                        
                 }
                 catch (Exception e)
@@ -151,7 +151,7 @@ namespace FTP_Manager.Utilities
 
             try
             {
-                client.DownloadAsync(file, item.Path, token, new Progress<double>()).Wait();
+                client.DownloadAsync(file, item.Path, 0, new Progress<FtpProgress>(), token).Wait();
             }
             catch (Exception e)
             {
@@ -373,11 +373,11 @@ namespace FTP_Manager.Utilities
         {
             if(item.Type == FileSystemItem.ItemType.File)
             {
-                client.MoveFile(item.FullName, NetworkResource.GetFullPath(path, NetworkResource.GetName(item.FullName)), FtpExists.Overwrite);
+                client.MoveFile(item.FullName, NetworkResource.GetFullPath(path, NetworkResource.GetName(item.FullName)), FtpRemoteExists.Overwrite);
             }
             else if(item.Type == FileSystemItem.ItemType.Folder)
             {
-                client.MoveDirectory(item.FullName, NetworkResource.GetFullPath(path, NetworkResource.GetName(item.FullName)), FtpExists.Overwrite);
+                client.MoveDirectory(item.FullName, NetworkResource.GetFullPath(path, NetworkResource.GetName(item.FullName)), FtpRemoteExists.Overwrite);
             }
 
             token.ThrowIfCancellationRequested();
@@ -390,11 +390,11 @@ namespace FTP_Manager.Utilities
 
             if(item.Type == FileSystemItem.ItemType.File)
             {
-                client.MoveFile(item.FullName, NetworkResource.GetFullPath(NetworkResource.GetDir(item.FullName), newName), FtpExists.Overwrite);
+                client.MoveFile(item.FullName, NetworkResource.GetFullPath(NetworkResource.GetDir(item.FullName), newName), FtpRemoteExists.Overwrite);
             }
             else if(item.Type == FileSystemItem.ItemType.Folder)
             {
-                client.MoveDirectory(item.FullName, NetworkResource.GetFullPath(NetworkResource.GetDir(item.FullName), newName), FtpExists.Overwrite);
+                client.MoveDirectory(item.FullName, NetworkResource.GetFullPath(NetworkResource.GetDir(item.FullName), newName), FtpRemoteExists.Overwrite);
             }
 
         }
@@ -407,7 +407,7 @@ namespace FTP_Manager.Utilities
 
             try
             {
-                client.UploadAsync(file, remotePath, FtpExists.Overwrite, false, token, new Progress<double>()).Wait();
+                client.UploadAsync(file, remotePath, FtpRemoteExists.Overwrite, false, new Progress<FtpProgress>(), token).Wait();
                 
             }
             catch (Exception e)
@@ -470,7 +470,7 @@ namespace FTP_Manager.Utilities
                         loadingView.ProcessingExtraTextSafe = fileSystemItem.FullName;
 
                         //Upload file
-                        client.UploadAsync(file, NetworkResource.GetFullPath(NetworkResource.GetFullPath(path, NetworkResource.GetName(folderPath)), fileSystemItem.Name), FtpExists.Overwrite, false, token, new Progress<double>()).Wait();
+                        client.UploadAsync(file, NetworkResource.GetFullPath(NetworkResource.GetFullPath(path, NetworkResource.GetName(folderPath)), fileSystemItem.Name), FtpRemoteExists.Overwrite, false, new Progress<FtpProgress>(), token).Wait();
 
                     }
                     catch (Exception e)

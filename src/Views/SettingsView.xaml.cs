@@ -90,7 +90,7 @@ namespace FTP_Manager.Views
             Application.Current.Properties["IsSslTlsEnabled"] = e.Value.ToString();
         }
 
-        private void PickerFtpsMode_SelectionIndexChanged(object sender, SelectedItemChangedEventArgs e)
+        private void PickerFtpsMode_SelectionIndexChanged(object sender, EventArgs e)
         {
             Application.Current.Properties["FtpsMode"] = (string)pickerFtpsMode.SelectedItem;
         }

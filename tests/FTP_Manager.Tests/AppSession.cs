@@ -1,0 +1,138 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using Android.App;
+using FTP_Manager.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FTP_Manager.Tests
+{
+    /// <summary>
+    /// The app started through the launcher with fresh data and external storage folders, an FTP
+    /// server on 127.0.0.1 when a test asks for one, and the user's actions on the screen.
+    /// </summary>
+    public sealed class AppSession : IDisposable
+    {
+        public readonly string Root = Directory.CreateTempSubdirectory().FullName;
+        public string Server => Path.Combine(Root, "server");
+        public string Storage => Path.Combine(Root, "storage");
+        public FormsAppCompatActivity Activity { get; private set; }
+        public MainPage Page => (MainPage)Application.Current.MainPage;
+        private Process _server;
+
+        public AppSession()
+        {
+            Directory.CreateDirectory(Server);
+            Directory.CreateDirectory(Storage);
+            System.Environment.SetEnvironmentVariable("ANDROID_DATA", Path.Combine(Root, "android"));
+            System.Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", Storage);
+            Start();
+        }
+
+        public void Start() => Activity = (FormsAppCompatActivity)Launcher.Start(typeof(App).Assembly);
+
+        public void Restart()
+        {
+            Launcher.Stop(Activity);
+            Start();
+        }
+
+        /// <summary>
+        /// Serves Server over plain FTP, explicit FTPS ("tls") or implicit FTPS on port 990 ("implicit").
+        /// </summary>
+        public void Serve(string mode = "plain")
+        {
+            var port = 21;
+            var start = new ProcessStartInfo("/usr/bin/python3", $"ftp_server.py {Server} {mode}");
+
+            if (mode == "implicit")
+            {
+                port = 990;
+                Directory.CreateDirectory("/var/run/vsftpd/empty");
+                File.WriteAllText(Path.Combine(Root, "vsftpd.conf"), string.Join("\n", "listen=YES", "listen_address=127.0.0.1",
+                    "listen_port=990", "background=NO", "anonymous_enable=YES", "no_anon_password=YES", "anon_root=" + Server,
+                    "ssl_enable=YES", "implicit_ssl=YES", "allow_anon_ssl=YES", "force_anon_logins_ssl=YES", "force_anon_data_ssl=YES",
+                    "rsa_cert_file=" + Path.GetFullPath("server.pem"), "seccomp_sandbox=NO", ""));
+                start = new ProcessStartInfo("/usr/sbin/vsftpd", Path.Combine(Root, "vsftpd.conf"));
+            }
+
+            _server = Process.Start(start);
+            Until(() => { using (new TcpClient("127.0.0.1", port)) return true; });
+        }
+
+        public T Find<T>(string name) => Page.FindByName<T>(name);
+
+        public void Click(string name) => ((IButtonController)Find<Button>(name)).SendClicked();
+
+        public void Menu(string name) => ((IMenuItemController)Find<MenuItem>(name)).Activate();
+
+        public void Type(Entry entry, string text)
+        {
+            entry.Text = text;
+            entry.SendCompleted();
+        }
+
+        public object Content => Find<Frame>("frameContent").Content;
+
+        public FileSystemView List => ((FtpView)Content).FileSystemView;
+
+        public string Listed => Content is FtpView ? string.Join(" ", List.Items.Select(i => i.Name)) : null;
+
+        public string Message => (Content as MessageView)?.Message;
+
+        /// <summary>
+        /// Types the address and waits until the folder list or a message shows.
+        /// </summary>
+        public void Connect(string address)
+        {
+            Type(Find<Entry>("entryAddress"), address);
+            Until(() => Find<Button>("appBarButtonRefresh").IsEnabled && (Content is FtpView || Message != null));
+        }
+
+        public static void Tap(ListView listView, int index)
+        {
+            listView.NotifyRowTapped(index, ((ITemplatedItemsView<Cell>)listView).TemplatedItems[index]);
+        }
+
+        /// <summary>
+        /// Taps the row of the named item in the folder list.
+        /// </summary>
+        public void Tap(string name) => Tap((ListView)List.Content, List.Items.IndexOf(List.Items.Single(i => i.Name == name)));
+
+        /// <summary>
+        /// Waits until the condition holds, retrying while it throws, for at most 30 seconds.
+        /// </summary>
+        public static void Until(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (true)
+            {
+                try
+                {
+                    if (condition())
+                        return;
+                }
+                catch (Exception) when (watch.Elapsed.TotalSeconds < 30)
+                {
+                }
+                Assert.True(watch.Elapsed.TotalSeconds < 30, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        public void Dispose()
+        {
+            Launcher.Stop(Activity);
+            _server?.Kill();
+            _server?.WaitForExit();
+            Directory.Delete(Root, true);
+        }
+    }
+}
