@@ -52,7 +52,7 @@ namespace FTP_Manager
         {
             get
             {
-                if (Uri.IsWellFormedUriString(entryAddress.Text.Trim(), UriKind.Absolute))
+                if (!Uri.IsWellFormedUriString(entryAddress.Text.Trim(), UriKind.Absolute))
                 {
                     if (!_settingsView.IsSslTlsEnabled)
                     {

@@ -26,6 +26,7 @@ namespace FTP_Manager.Tests
         public FormsAppCompatActivity Activity { get; private set; }
         public MainPage Page => (MainPage)Application.Current.MainPage;
         private Process _server;
+        private int _unlocks;
 
         public AppSession()
         {
@@ -36,7 +37,25 @@ namespace FTP_Manager.Tests
             Start();
         }
 
-        public void Start() => Activity = (FormsAppCompatActivity)Launcher.Start(typeof(App).Assembly);
+        public void Start()
+        {
+            Activity = (FormsAppCompatActivity)Launcher.Start(typeof(App).Assembly);
+            Find<Button>("appBarButtonRefresh").PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Button.IsEnabled) && ((Button)s).IsEnabled)
+                    Interlocked.Increment(ref _unlocks);
+            };
+        }
+
+        /// <summary>
+        /// Acts, then waits until the screen has been unlocked that many times.
+        /// </summary>
+        public void Act(Action action, int unlocks = 1)
+        {
+            var target = _unlocks + unlocks;
+            action();
+            Until(() => _unlocks >= target);
+        }
 
         public void Restart()
         {
@@ -57,9 +76,9 @@ namespace FTP_Manager.Tests
                 port = 990;
                 Directory.CreateDirectory("/var/run/vsftpd/empty");
                 File.WriteAllText(Path.Combine(Root, "vsftpd.conf"), string.Join("\n", "listen=YES", "listen_address=127.0.0.1",
-                    "listen_port=990", "background=NO", "anonymous_enable=YES", "no_anon_password=YES", "anon_root=" + Server,
+                    "listen_port=990", "background=NO", "anonymous_enable=YES", "anon_root=" + Server,
                     "ssl_enable=YES", "implicit_ssl=YES", "allow_anon_ssl=YES", "force_anon_logins_ssl=YES", "force_anon_data_ssl=YES",
-                    "rsa_cert_file=" + Path.GetFullPath("server.pem"), "seccomp_sandbox=NO", ""));
+                    "rsa_cert_file=" + Path.GetFullPath("server.pem"), "seccomp_sandbox=NO", "ssl_ciphers=HIGH", "require_ssl_reuse=NO", ""));
                 start = new ProcessStartInfo("/usr/sbin/vsftpd", Path.Combine(Root, "vsftpd.conf"));
             }
 
@@ -68,6 +87,16 @@ namespace FTP_Manager.Tests
         }
 
         public T Find<T>(string name) => Page.FindByName<T>(name);
+
+        /// <summary>
+        /// Chooses Settings in the side menu and returns the named control of the settings view.
+        /// </summary>
+        public T Setting<T>(string name)
+        {
+            if (!(Content is SettingsView))
+                Tap(Find<ListView>("listViewMenu"), 1);
+            return ((SettingsView)Content).FindByName<T>(name);
+        }
 
         public void Click(string name) => ((IButtonController)Find<Button>(name)).SendClicked();
 
@@ -90,11 +119,7 @@ namespace FTP_Manager.Tests
         /// <summary>
         /// Types the address and waits until the folder list or a message shows.
         /// </summary>
-        public void Connect(string address)
-        {
-            Type(Find<Entry>("entryAddress"), address);
-            Until(() => Find<Button>("appBarButtonRefresh").IsEnabled && (Content is FtpView || Message != null));
-        }
+        public void Connect(string address) => Act(() => Type(Find<Entry>("entryAddress"), address));
 
         public static void Tap(ListView listView, int index)
         {
