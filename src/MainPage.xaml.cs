@@ -1269,7 +1269,7 @@ namespace FTP_Manager
                             {
                                 LockUISafe();
 
-                                _ftpClient.Rename(item.FullName, page.NewName);
+                                _ftpClient.Rename(item, page.NewName);
                             }
                             catch (FtpCommandException fex)
                             {

@@ -132,6 +132,30 @@ namespace FTP_Manager.Tests
         public void Tap(string name) => Tap((ListView)List.Content, List.Items.IndexOf(List.Items.Single(i => i.Name == name)));
 
         /// <summary>
+        /// Chooses an action of the named row's context menu.
+        /// </summary>
+        public void ContextAction(string name, string action)
+        {
+            var cell = ((ITemplatedItemsView<Cell>)List.Content).TemplatedItems[List.Items.IndexOf(List.Items.Single(i => i.Name == name))];
+            ((IMenuItemController)cell.ContextActions.Single(m => m.Text == action)).Activate();
+        }
+
+        /// <summary>
+        /// Types into the named entry of the dialog page shown and sends Completed.
+        /// </summary>
+        public void Answer(string entry, string text) => Type(Page.Detail.FindByName<Entry>(entry), text);
+
+        /// <summary>
+        /// Turns select mode on and taps the named rows.
+        /// </summary>
+        public void Select(params string[] names)
+        {
+            Click("appBarButtonSelect");
+            foreach (var name in names)
+                Tap(name);
+        }
+
+        /// <summary>
         /// Waits until the condition holds, retrying while it throws, for at most 30 seconds.
         /// </summary>
         public static void Until(Func<bool> condition)

@@ -1,0 +1,153 @@
+using System.IO;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace FTP_Manager.Tests
+{
+    public class ChangeTests
+    {
+        private static AppSession Serve()
+        {
+            var app = new AppSession();
+            app.Serve();
+            Directory.CreateDirectory(Path.Combine(app.Server, "docs", "src", "sub"));
+            Directory.CreateDirectory(Path.Combine(app.Server, "dst"));
+            File.WriteAllText(Path.Combine(app.Server, "docs", "b.txt"), "b");
+            File.WriteAllText(Path.Combine(app.Server, "docs", "src", ".h"), "h");
+            File.WriteAllText(Path.Combine(app.Server, "docs", "src", "sub", "c.txt"), "c");
+            app.Connect("127.0.0.1/docs");
+            return app;
+        }
+
+        private static string Tree(string folder) => string.Join(" ", Directory.EnumerateFileSystemEntries(folder, "*", SearchOption.AllDirectories)
+            .Select(p => Path.GetRelativePath(folder, p)).OrderBy(p => p, System.StringComparer.Ordinal));
+
+        private static readonly string[] SelectionItems = { "toolBarButtonCopy", "toolBarButtonCut", "toolBarButtonDelete", "toolBarButtonDownload" };
+
+        [Fact]
+        public void SelectModeTurnsSelectionItemsOnAndOff()
+        {
+            using (var app = Serve())
+            {
+                app.Select();
+                Assert.True(app.Find<Button>("appBarButtonSelectAll").IsEnabled);
+                Assert.All(SelectionItems, n => Assert.True(app.Find<ToolbarItem>(n).IsEnabled));
+                app.Click("appBarButtonSelectAll");
+                Assert.Equal(app.List.Items, app.List.SelectedItems);
+
+                app.Click("appBarButtonSelect");
+                Assert.False(app.Find<Button>("appBarButtonSelectAll").IsEnabled);
+                Assert.All(SelectionItems, n => Assert.False(app.Find<ToolbarItem>(n).IsEnabled));
+                Assert.Empty(app.List.SelectedItems);
+            }
+        }
+
+        [Fact]
+        public void CreateFolderInOpenFolder()
+        {
+            using (var app = Serve())
+            {
+                app.Menu("toolBarButtonCreateFolder");
+                app.Answer("entryFolderName", "");
+                Assert.Same(app.Find<NavigationPage>("navigationPage"), app.Page.Detail);
+
+                app.Menu("toolBarButtonCreateFolder");
+                app.Act(() => app.Answer("entryFolderName", "src"), 2);
+                app.Menu("toolBarButtonCreateFolder");
+                app.Act(() => app.Answer("entryFolderName", "new"), 2);
+                Assert.Contains("new", app.Listed.Split(' '));
+                Assert.Equal("b.txt new src src/.h src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "docs")));
+                Assert.Empty(app.Activity.Alerts);
+            }
+        }
+
+        [Fact]
+        public void RenameKeepsFileAndFolderInPlace()
+        {
+            using (var app = Serve())
+            {
+                app.ContextAction("b.txt", "Rename");
+                ((IButtonController)app.Page.Detail.FindByName<Button>("buttonCancel")).SendClicked();
+                app.ContextAction("b.txt", "Rename");
+                app.Act(() => app.Answer("entryNewName", "c.txt"), 2);
+                app.ContextAction("src", "Rename");
+                app.Act(() => app.Answer("entryNewName", "lib"), 2);
+                Assert.Equal("lib c.txt", app.Listed);
+                Assert.Equal("c.txt lib lib/.h lib/sub lib/sub/c.txt", Tree(Path.Combine(app.Server, "docs")));
+            }
+        }
+
+        [Fact]
+        public void PermissionChangesModeOrFails()
+        {
+            using (var app = Serve())
+            {
+                app.ContextAction("b.txt", "Permission");
+                app.Act(() => app.Answer("entryPermission", "600"), 2);
+                Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite, File.GetUnixFileMode(Path.Combine(app.Server, "docs", "b.txt")));
+                Assert.Empty(app.Activity.Alerts);
+
+                app.ContextAction("b.txt", "Permission");
+                app.Act(() => app.Answer("entryPermission", "abc"), 2);
+                Assert.Equal(new[] { "Failed to change permission" }, app.Activity.Alerts);
+            }
+        }
+
+        [Fact]
+        public void CopyAndPasteFilesAndFoldersWithHiddenFilesPerSetting()
+        {
+            using (var app = Serve())
+            {
+                app.Select();
+                app.Menu("toolBarButtonCopy");
+                Assert.False(app.Find<ToolbarItem>("toolBarButtonPaste").IsEnabled);
+
+                app.Tap("src");
+                app.Tap("b.txt");
+                app.Menu("toolBarButtonCopy");
+                app.Connect("127.0.0.1/dst");
+                app.Act(() => app.Menu("toolBarButtonPaste"), 2);
+                Assert.Equal("src b.txt", app.Listed);
+                Assert.Equal("b.txt src src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "dst")));
+                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "docs")));
+
+                app.Setting<Switch>("switchIsShowHiddenFile").IsToggled = true;
+                app.Page.SendBackButtonPressed();
+                app.Menu("toolBarButtonCreateFolder");
+                app.Act(() => app.Answer("entryFolderName", "all"), 2);
+                app.Act(() => app.Tap("all"));
+                app.Act(() => app.Menu("toolBarButtonPaste"), 2);
+                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "dst", "all")));
+            }
+        }
+
+        [Fact]
+        public void CutAndPasteMoves()
+        {
+            using (var app = Serve())
+            {
+                app.Select("src", "b.txt");
+                app.Menu("toolBarButtonCut");
+                app.Connect("127.0.0.1/dst");
+                app.Act(() => app.Menu("toolBarButtonPaste"), 2);
+                Assert.Equal("src b.txt", app.Listed);
+                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "dst")));
+                Assert.Equal("", Tree(Path.Combine(app.Server, "docs")));
+            }
+        }
+
+        [Fact]
+        public void DeleteRemovesFileAndNonEmptyFolder()
+        {
+            using (var app = Serve())
+            {
+                app.Select("src", "b.txt");
+                app.Act(() => app.Menu("toolBarButtonDelete"), 2);
+                Assert.Equal("", app.Listed);
+                Assert.Equal("", Tree(Path.Combine(app.Server, "docs")));
+                Assert.Empty(app.Activity.Alerts);
+            }
+        }
+    }
+}
