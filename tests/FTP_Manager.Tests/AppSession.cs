@@ -31,7 +31,7 @@ namespace FTP_Manager.Tests
         public AppSession()
         {
             Directory.CreateDirectory(Server);
-            Directory.CreateDirectory(Storage);
+            Directory.CreateDirectory(Path.Combine(Storage, "Download"));
             System.Environment.SetEnvironmentVariable("ANDROID_DATA", Path.Combine(Root, "android"));
             System.Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", Storage);
             Start();
@@ -86,6 +86,27 @@ namespace FTP_Manager.Tests
             Until(() => { using (new TcpClient("127.0.0.1", port)) return true; });
         }
 
+        /// <summary>
+        /// The app connected to a served "docs" folder (b.txt, src/.h, src/sub/c.txt) beside an
+        /// empty "dst", with up1.txt, up2.txt and folder/sub/y.txt on external storage.
+        /// </summary>
+        public static AppSession Docs()
+        {
+            var app = new AppSession();
+            app.Serve();
+            Directory.CreateDirectory(Path.Combine(app.Server, "docs", "src", "sub"));
+            Directory.CreateDirectory(Path.Combine(app.Server, "dst"));
+            File.WriteAllText(Path.Combine(app.Server, "docs", "b.txt"), "b");
+            File.WriteAllText(Path.Combine(app.Server, "docs", "src", ".h"), "h");
+            File.WriteAllText(Path.Combine(app.Server, "docs", "src", "sub", "c.txt"), "c");
+            Directory.CreateDirectory(Path.Combine(app.Storage, "folder", "sub"));
+            File.WriteAllText(Path.Combine(app.Storage, "up1.txt"), "1");
+            File.WriteAllText(Path.Combine(app.Storage, "up2.txt"), "2");
+            File.WriteAllText(Path.Combine(app.Storage, "folder", "sub", "y.txt"), "y");
+            app.Connect("127.0.0.1/docs");
+            return app;
+        }
+
         public T Find<T>(string name) => Page.FindByName<T>(name);
 
         /// <summary>
@@ -129,7 +150,19 @@ namespace FTP_Manager.Tests
         /// <summary>
         /// Taps the row of the named item in the folder list.
         /// </summary>
-        public void Tap(string name) => Tap((ListView)List.Content, List.Items.IndexOf(List.Items.Single(i => i.Name == name)));
+        public void Tap(string name) => Tap(List, name);
+
+        public static void Tap(FileSystemView view, string name) => Tap((ListView)view.Content, view.Items.IndexOf(view.Items.Single(i => i.Name == name)));
+
+        private Layout<View> PickerLayout => (Layout<View>)((ContentPage)Page.Detail).Content;
+
+        /// <summary>
+        /// Taps the named row of the file or folder picker shown.
+        /// </summary>
+        public void Pick(string name) => Tap((FileSystemView)PickerLayout.Children[0], name);
+
+        public void PickerButton(string text) =>
+            ((IButtonController)((Layout<View>)PickerLayout.Children[1]).Children.Cast<Button>().Single(b => b.Text == text)).SendClicked();
 
         /// <summary>
         /// Chooses an action of the named row's context menu.
@@ -175,6 +208,12 @@ namespace FTP_Manager.Tests
                 Thread.Sleep(50);
             }
         }
+
+        /// <summary>
+        /// The files and folders below a local folder, relative to it and sorted.
+        /// </summary>
+        public static string Tree(string folder) => string.Join(" ", Directory.EnumerateFileSystemEntries(folder, "*", SearchOption.AllDirectories)
+            .Select(p => Path.GetRelativePath(folder, p)).OrderBy(p => p, StringComparer.Ordinal));
 
         public void Dispose()
         {

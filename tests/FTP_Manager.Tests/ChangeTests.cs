@@ -7,28 +7,12 @@ namespace FTP_Manager.Tests
 {
     public class ChangeTests
     {
-        private static AppSession Serve()
-        {
-            var app = new AppSession();
-            app.Serve();
-            Directory.CreateDirectory(Path.Combine(app.Server, "docs", "src", "sub"));
-            Directory.CreateDirectory(Path.Combine(app.Server, "dst"));
-            File.WriteAllText(Path.Combine(app.Server, "docs", "b.txt"), "b");
-            File.WriteAllText(Path.Combine(app.Server, "docs", "src", ".h"), "h");
-            File.WriteAllText(Path.Combine(app.Server, "docs", "src", "sub", "c.txt"), "c");
-            app.Connect("127.0.0.1/docs");
-            return app;
-        }
-
-        private static string Tree(string folder) => string.Join(" ", Directory.EnumerateFileSystemEntries(folder, "*", SearchOption.AllDirectories)
-            .Select(p => Path.GetRelativePath(folder, p)).OrderBy(p => p, System.StringComparer.Ordinal));
-
         private static readonly string[] SelectionItems = { "toolBarButtonCopy", "toolBarButtonCut", "toolBarButtonDelete", "toolBarButtonDownload" };
 
         [Fact]
         public void SelectModeTurnsSelectionItemsOnAndOff()
         {
-            using (var app = Serve())
+            using (var app = AppSession.Docs())
             {
                 app.Select();
                 Assert.True(app.Find<Button>("appBarButtonSelectAll").IsEnabled);
@@ -46,7 +30,7 @@ namespace FTP_Manager.Tests
         [Fact]
         public void CreateFolderInOpenFolder()
         {
-            using (var app = Serve())
+            using (var app = AppSession.Docs())
             {
                 app.Menu("toolBarButtonCreateFolder");
                 app.Answer("entryFolderName", "");
@@ -57,7 +41,7 @@ namespace FTP_Manager.Tests
                 app.Menu("toolBarButtonCreateFolder");
                 app.Act(() => app.Answer("entryFolderName", "new"), 2);
                 Assert.Contains("new", app.Listed.Split(' '));
-                Assert.Equal("b.txt new src src/.h src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "docs")));
+                Assert.Equal("b.txt new src src/.h src/sub src/sub/c.txt", AppSession.Tree(Path.Combine(app.Server, "docs")));
                 Assert.Empty(app.Activity.Alerts);
             }
         }
@@ -65,7 +49,7 @@ namespace FTP_Manager.Tests
         [Fact]
         public void RenameKeepsFileAndFolderInPlace()
         {
-            using (var app = Serve())
+            using (var app = AppSession.Docs())
             {
                 app.ContextAction("b.txt", "Rename");
                 ((IButtonController)app.Page.Detail.FindByName<Button>("buttonCancel")).SendClicked();
@@ -74,14 +58,14 @@ namespace FTP_Manager.Tests
                 app.ContextAction("src", "Rename");
                 app.Act(() => app.Answer("entryNewName", "lib"), 2);
                 Assert.Equal("lib c.txt", app.Listed);
-                Assert.Equal("c.txt lib lib/.h lib/sub lib/sub/c.txt", Tree(Path.Combine(app.Server, "docs")));
+                Assert.Equal("c.txt lib lib/.h lib/sub lib/sub/c.txt", AppSession.Tree(Path.Combine(app.Server, "docs")));
             }
         }
 
         [Fact]
         public void PermissionChangesModeOrFails()
         {
-            using (var app = Serve())
+            using (var app = AppSession.Docs())
             {
                 app.ContextAction("b.txt", "Permission");
                 app.Act(() => app.Answer("entryPermission", "600"), 2);
@@ -97,7 +81,7 @@ namespace FTP_Manager.Tests
         [Fact]
         public void CopyAndPasteFilesAndFoldersWithHiddenFilesPerSetting()
         {
-            using (var app = Serve())
+            using (var app = AppSession.Docs())
             {
                 app.Select();
                 app.Menu("toolBarButtonCopy");
@@ -109,8 +93,8 @@ namespace FTP_Manager.Tests
                 app.Connect("127.0.0.1/dst");
                 app.Act(() => app.Menu("toolBarButtonPaste"), 2);
                 Assert.Equal("src b.txt", app.Listed);
-                Assert.Equal("b.txt src src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "dst")));
-                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "docs")));
+                Assert.Equal("b.txt src src/sub src/sub/c.txt", AppSession.Tree(Path.Combine(app.Server, "dst")));
+                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", AppSession.Tree(Path.Combine(app.Server, "docs")));
 
                 app.Setting<Switch>("switchIsShowHiddenFile").IsToggled = true;
                 app.Page.SendBackButtonPressed();
@@ -118,34 +102,34 @@ namespace FTP_Manager.Tests
                 app.Act(() => app.Answer("entryFolderName", "all"), 2);
                 app.Act(() => app.Tap("all"));
                 app.Act(() => app.Menu("toolBarButtonPaste"), 2);
-                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "dst", "all")));
+                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", AppSession.Tree(Path.Combine(app.Server, "dst", "all")));
             }
         }
 
         [Fact]
         public void CutAndPasteMoves()
         {
-            using (var app = Serve())
+            using (var app = AppSession.Docs())
             {
                 app.Select("src", "b.txt");
                 app.Menu("toolBarButtonCut");
                 app.Connect("127.0.0.1/dst");
                 app.Act(() => app.Menu("toolBarButtonPaste"), 2);
                 Assert.Equal("src b.txt", app.Listed);
-                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", Tree(Path.Combine(app.Server, "dst")));
-                Assert.Equal("", Tree(Path.Combine(app.Server, "docs")));
+                Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", AppSession.Tree(Path.Combine(app.Server, "dst")));
+                Assert.Equal("", AppSession.Tree(Path.Combine(app.Server, "docs")));
             }
         }
 
         [Fact]
         public void DeleteRemovesFileAndNonEmptyFolder()
         {
-            using (var app = Serve())
+            using (var app = AppSession.Docs())
             {
                 app.Select("src", "b.txt");
                 app.Act(() => app.Menu("toolBarButtonDelete"), 2);
                 Assert.Equal("", app.Listed);
-                Assert.Equal("", Tree(Path.Combine(app.Server, "docs")));
+                Assert.Equal("", AppSession.Tree(Path.Combine(app.Server, "docs")));
                 Assert.Empty(app.Activity.Alerts);
             }
         }
