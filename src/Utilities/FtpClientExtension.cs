@@ -61,7 +61,7 @@ namespace FTP_Manager.Utilities
                 }
                 catch (Exception e)
                 {
-                    if (e.InnerException is TaskCanceledException)
+                    if (e.InnerException is TaskCanceledException || token.IsCancellationRequested)
                         throw new OperationCanceledException();
                     else
                         throw;
@@ -89,7 +89,7 @@ namespace FTP_Manager.Utilities
                 }
                 catch (Exception e)
                 {
-                    if (e is TaskCanceledException || e.InnerException is TaskCanceledException)
+                    if (e is TaskCanceledException || e.InnerException is TaskCanceledException || token.IsCancellationRequested)
                         throw new OperationCanceledException();
                     else
                         throw;
@@ -155,7 +155,7 @@ namespace FTP_Manager.Utilities
             }
             catch (Exception e)
             {
-                if (e.InnerException is TaskCanceledException)
+                if (e.InnerException is TaskCanceledException || token.IsCancellationRequested)
                     throw new OperationCanceledException();
                 else
                     throw;
@@ -412,7 +412,7 @@ namespace FTP_Manager.Utilities
             }
             catch (Exception e)
             {
-                if (e.InnerException is TaskCanceledException)
+                if (e.InnerException is TaskCanceledException || token.IsCancellationRequested)
                     throw new OperationCanceledException();
                 else
                     throw;
@@ -475,7 +475,7 @@ namespace FTP_Manager.Utilities
                     }
                     catch (Exception e)
                     {
-                        if (e.InnerException is TaskCanceledException)
+                        if (e.InnerException is TaskCanceledException || token.IsCancellationRequested)
                             throw new OperationCanceledException();
                         else
                             throw;

@@ -22,15 +22,23 @@ namespace Xamarin.Forms
     }
 
     /// <summary>
-    /// Runs main-thread work at once on the calling thread; animations end at their final value.
+    /// Runs main-thread work at once on the calling thread, one piece at a time as the one main
+    /// thread would; animations end at their final value.
     /// </summary>
     class PlatformServices : IPlatformServices
     {
+        private static readonly object MainThread = new object();
+
         public bool IsInvokeRequired => false;
         public string RuntimePlatform => Device.Android;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            lock (MainThread)
+                action();
+        }
+
         public Internals.Ticker CreateTicker() => new Ticker();
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;

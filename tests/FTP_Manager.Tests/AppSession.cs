@@ -119,14 +119,31 @@ namespace FTP_Manager.Tests
             return ((SettingsView)Content).FindByName<T>(name);
         }
 
-        public void Click(string name) => ((IButtonController)Find<Button>(name)).SendClicked();
+        /// <summary>
+        /// Runs the user's action on the main thread, as Android delivers input.
+        /// </summary>
+        public static void OnMainThread(Action action) => Device.BeginInvokeOnMainThread(action);
 
-        public void Menu(string name) => ((IMenuItemController)Find<MenuItem>(name)).Activate();
+        public static void Click(Button button) => OnMainThread(() => ((IButtonController)button).SendClicked());
 
-        public void Type(Entry entry, string text)
+        public void Click(string name) => Click(Find<Button>(name));
+
+        public void Menu(string name) => OnMainThread(() => ((IMenuItemController)Find<MenuItem>(name)).Activate());
+
+        public static void Type(Entry entry, string text) => OnMainThread(() =>
         {
             entry.Text = text;
             entry.SendCompleted();
+        });
+
+        /// <summary>
+        /// Presses Android back; true when the app handled it.
+        /// </summary>
+        public bool Back()
+        {
+            var handled = false;
+            OnMainThread(() => handled = Page.SendBackButtonPressed());
+            return handled;
         }
 
         public object Content => Find<Frame>("frameContent").Content;
@@ -144,7 +161,7 @@ namespace FTP_Manager.Tests
 
         public static void Tap(ListView listView, int index)
         {
-            listView.NotifyRowTapped(index, ((ITemplatedItemsView<Cell>)listView).TemplatedItems[index]);
+            OnMainThread(() => listView.NotifyRowTapped(index, ((ITemplatedItemsView<Cell>)listView).TemplatedItems[index]));
         }
 
         /// <summary>
@@ -161,8 +178,7 @@ namespace FTP_Manager.Tests
         /// </summary>
         public void Pick(string name) => Tap((FileSystemView)PickerLayout.Children[0], name);
 
-        public void PickerButton(string text) =>
-            ((IButtonController)((Layout<View>)PickerLayout.Children[1]).Children.Cast<Button>().Single(b => b.Text == text)).SendClicked();
+        public void PickerButton(string text) => Click(((Layout<View>)PickerLayout.Children[1]).Children.Cast<Button>().Single(b => b.Text == text));
 
         /// <summary>
         /// Chooses an action of the named row's context menu.
@@ -170,7 +186,7 @@ namespace FTP_Manager.Tests
         public void ContextAction(string name, string action)
         {
             var cell = ((ITemplatedItemsView<Cell>)List.Content).TemplatedItems[List.Items.IndexOf(List.Items.Single(i => i.Name == name))];
-            ((IMenuItemController)cell.ContextActions.Single(m => m.Text == action)).Activate();
+            OnMainThread(() => ((IMenuItemController)cell.ContextActions.Single(m => m.Text == action)).Activate());
         }
 
         /// <summary>
@@ -198,7 +214,9 @@ namespace FTP_Manager.Tests
             {
                 try
                 {
-                    if (condition())
+                    var done = false;
+                    OnMainThread(() => done = condition());
+                    if (done)
                         return;
                 }
                 catch (Exception) when (watch.Elapsed.TotalSeconds < 30)

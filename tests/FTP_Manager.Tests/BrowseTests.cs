@@ -30,7 +30,7 @@ namespace FTP_Manager.Tests
                 Assert.False(app.Find<Grid>("gridAddress").IsVisible);
                 Assert.False(app.Find<Grid>("gridToolBar").IsVisible);
 
-                Assert.True(app.Page.SendBackButtonPressed());
+                Assert.True(app.Back());
                 Assert.IsType<FtpView>(app.Content);
                 Assert.True(app.Find<Grid>("gridAddress").IsVisible && app.Find<Grid>("gridToolBar").IsVisible);
             }
@@ -53,11 +53,11 @@ namespace FTP_Manager.Tests
                 Assert.Equal("ftp://127.0.0.1/docs", app.Find<Entry>("entryAddress").Text);
 
                 app.Setting<Switch>("switchIsShowHiddenFile").IsToggled = true;
-                app.Page.SendBackButtonPressed();
+                app.Back();
                 app.Connect("127.0.0.1/");
                 Assert.Equal("docs .hidden a.txt", app.Listed);
 
-                app.Type(app.Find<Entry>("entryAddress"), "http://127.0.0.1/");
+                AppSession.Type(app.Find<Entry>("entryAddress"), "http://127.0.0.1/");
                 AppSession.Until(() => app.Message == "Unable to load");
             }
         }
@@ -74,7 +74,7 @@ namespace FTP_Manager.Tests
                 app.Click("appBarButtonLogin");
                 var login = (LoginPage)app.Page.Detail;
                 login.FindByName<Entry>("entryPassword").Text = "wrong";
-                ((IButtonController)login.FindByName<Button>("buttonOk")).SendClicked();
+                AppSession.Click(login.FindByName<Button>("buttonOk"));
                 Assert.Equal("wrong", LoginPage.Load().Password);
                 app.Connect("127.0.0.1");
                 Assert.Equal("Unable to load", app.Message);
@@ -94,10 +94,10 @@ namespace FTP_Manager.Tests
 
                 app.Act(() => app.Click("appBarButtonBack"));
                 Assert.Equal("sub b.txt", app.Listed);
-                app.Act(() => app.Page.SendBackButtonPressed());
+                app.Act(() => app.Back());
                 Assert.Equal("docs a.txt", app.Listed);
 
-                Assert.True(app.Page.SendBackButtonPressed());
+                Assert.True(app.Back());
                 app.Click("appBarButtonBack");
                 Assert.Equal("ftp://127.0.0.1/", app.Find<Entry>("entryAddress").Text);
                 Assert.Equal("docs a.txt", app.Listed);
@@ -125,14 +125,14 @@ namespace FTP_Manager.Tests
                 var login = (LoginPage)app.Page.Detail;
                 Assert.Equal("ftp", login.FindByName<Entry>("entryLogin").Text);
                 login.FindByName<Entry>("entryPassword").Text = "other";
-                ((IButtonController)login.FindByName<Button>("buttonCancel")).SendClicked();
+                AppSession.Click(login.FindByName<Button>("buttonCancel"));
                 Assert.Same(app.Find<NavigationPage>("navigationPage"), app.Page.Detail);
                 Assert.Equal("ftp@ftp.com", LoginPage.Load().Password);
 
                 app.Click("appBarButtonLogin");
                 login = (LoginPage)app.Page.Detail;
                 login.FindByName<Entry>("entryLogin").Text = "ftp";
-                app.Type(login.FindByName<Entry>("entryPassword"), "ftp@ftp.com");
+                AppSession.Type(login.FindByName<Entry>("entryPassword"), "ftp@ftp.com");
                 app.Restart();
                 Assert.Equal("ftp", LoginPage.Load().UserName);
                 Assert.True(Application.Current.Properties.ContainsKey("Password"));
@@ -147,7 +147,7 @@ namespace FTP_Manager.Tests
             using (var app = Serve())
             {
                 app.Setting<Switch>("switchIsAutoConnect").IsToggled = false;
-                app.Page.SendBackButtonPressed();
+                app.Back();
                 app.Connect("127.0.0.1");
                 Assert.Equal("Unable to load", app.Message);
 
@@ -171,7 +171,7 @@ namespace FTP_Manager.Tests
             {
                 app.Setting<Switch>("switchIsAutoConnect").IsToggled = false;
                 app.Setting<Picker>("pickerFtpsMode").SelectedIndex = pickerIndex;
-                app.Page.SendBackButtonPressed();
+                app.Back();
                 app.Connect("127.0.0.1");
                 Assert.Equal("ftps://127.0.0.1/", app.Find<Entry>("entryAddress").Text);
                 Assert.Equal("docs a.txt", app.Listed);

@@ -52,7 +52,7 @@ namespace FTP_Manager.Tests
             using (var app = AppSession.Docs())
             {
                 app.ContextAction("b.txt", "Rename");
-                ((IButtonController)app.Page.Detail.FindByName<Button>("buttonCancel")).SendClicked();
+                AppSession.Click(app.Page.Detail.FindByName<Button>("buttonCancel"));
                 app.ContextAction("b.txt", "Rename");
                 app.Act(() => app.Answer("entryNewName", "c.txt"), 2);
                 app.ContextAction("src", "Rename");
@@ -97,7 +97,7 @@ namespace FTP_Manager.Tests
                 Assert.Equal("b.txt src src/.h src/sub src/sub/c.txt", AppSession.Tree(Path.Combine(app.Server, "docs")));
 
                 app.Setting<Switch>("switchIsShowHiddenFile").IsToggled = true;
-                app.Page.SendBackButtonPressed();
+                app.Back();
                 app.Menu("toolBarButtonCreateFolder");
                 app.Act(() => app.Answer("entryFolderName", "all"), 2);
                 app.Act(() => app.Tap("all"));

@@ -74,7 +74,7 @@ namespace FTP_Manager.Tests
                 {
                     app.Menu("toolBarButtonDownload");
                     AppSession.Until(() => !string.IsNullOrEmpty(((LoadingView)app.Content).ProcessingExtraText));
-                    ((IButtonController)((LoadingView)app.Content).FindByName<Button>("buttonCancel")).SendClicked();
+                    AppSession.Click(((LoadingView)app.Content).FindByName<Button>("buttonCancel"));
                 }, 2);
                 Assert.Equal(new[] { "Operation canceled" }, app.Activity.Alerts);
                 Assert.Contains("many", app.Listed.Split(' '));
