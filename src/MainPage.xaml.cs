@@ -333,6 +333,11 @@ namespace FTP_Manager
                     _ftpClient.Connect(AddressSafe, _settingsView.IsAutoConnect, _settingsView.FtpsMode);
                     ViewItemsSafe(_ftpClient.GetListing(Path));
                 }
+                catch (AggregateException ex) when (ex.InnerException is NotSupportedException)
+                {
+                    // Address throws this on the main thread, and AddressSafe hands it back wrapped.
+                    ViewMessageSafe(@"Protocol not supported");
+                }
                 catch (Exception)
                 {
                     ViewMessageSafe("Unable to load");
@@ -764,6 +769,7 @@ namespace FTP_Manager
                     toolBarButtonCopy.IsEnabled = false;
                     toolBarButtonCut.IsEnabled = false;
                     toolBarButtonDelete.IsEnabled = false;
+                    toolBarButtonDownload.IsEnabled = false;
 
                     IsCopy = true;
                 }
@@ -793,6 +799,7 @@ namespace FTP_Manager
                     toolBarButtonCopy.IsEnabled = false;
                     toolBarButtonCut.IsEnabled = false;
                     toolBarButtonDelete.IsEnabled = false;
+                    toolBarButtonDownload.IsEnabled = false;
 
                     IsCopy = false;
                 }
@@ -833,10 +840,16 @@ namespace FTP_Manager
                             _ftpClient.Move(item, Path, _cancellationTokenSource.Token);                            
                         }
                     }
+
+                    // A moved set is no longer where it was cut, so it can't be pasted again.
+                    if (!IsCopy)
+                    {
+                        SourceItems.Clear();
+                    }
                 }
                 catch(UnauthorizedAccessException)
                 {
-                    ViewMessageDialog("No access to the file system of your device");
+                    ViewMessageDialogSafe("No access to the file system of your device");
                 }
                 catch (OperationCanceledException)
                 {
@@ -1052,6 +1065,10 @@ namespace FTP_Manager
                         {                            
                             ViewMessageDialogSafe(@"Operation was interrupted (Permission denied or not found)");
                         }
+                        else
+                        {
+                            ViewMessageDialogSafe(@"Operation was interrupted");
+                        }
                     }
                     else
                     {                        
@@ -1120,6 +1137,10 @@ namespace FTP_Manager
                                 if (cex.CompletionCode == @"550")
                                 {
                                     ViewMessageDialogSafe(@"Operation was interrupted (Permission denied or not found)");
+                                }
+                                else
+                                {
+                                    ViewMessageDialogSafe(@"Operation was interrupted");
                                 }
                             }
                             else
@@ -1207,6 +1228,10 @@ namespace FTP_Manager
                                 if (cex.CompletionCode == @"550")
                                 {
                                     ViewMessageDialogSafe(@"Operation was interrupted (Permission denied or not found)");
+                                }
+                                else
+                                {
+                                    ViewMessageDialogSafe(@"Operation was interrupted");
                                 }
                             }
                             else

@@ -7,6 +7,7 @@ using FTP_Manager.Views;
 using Xamarin.Forms;
 using FluentFTP;
 using System.Threading;
+using System.Security.Authentication;
 
 namespace FTP_Manager.Utilities
 {
@@ -271,9 +272,10 @@ namespace FTP_Manager.Utilities
                 //Connect to server
                 client.Connect();
             }
-            catch(Exception)
+            catch(Exception e)
             {
-                if (isAutoConnect && server.Scheme != "ftp")
+                //A rejected certificate or failed TLS handshake is no missing protocol: it never falls back to plain ftp
+                if (isAutoConnect && server.Scheme != "ftp" && !(e is AuthenticationException || e.InnerException is AuthenticationException))
                 {
                     client.Connect(new Uri(server.ToString().Replace(server.Scheme + "://", "ftp://")), isAutoConnect, mode);
                     return;
@@ -293,8 +295,9 @@ namespace FTP_Manager.Utilities
             {
                 sourceNetRes = NetworkResource.Folder(itemSource.FullName);
             }
-            else if (itemSource.Type == FtpFileSystemObjectType.File)
+            else
             {
+                //A link is read as a file: the server follows it
                 sourceNetRes = NetworkResource.File(itemSource.FullName, itemSource.Size);
             }
 
@@ -355,8 +358,9 @@ namespace FTP_Manager.Utilities
             {
                 itemRem = NetworkResource.Folder(item.FullName);
             }
-            else if (item.Type == FtpFileSystemObjectType.File)
+            else
             {
+                //A link is read as a file: the server follows it
                 itemRem = NetworkResource.File(item.FullName, item.Size);
             }
 

@@ -58,7 +58,7 @@ namespace FTP_Manager.Tests
                 Assert.Equal("docs .hidden a.txt", app.Listed);
 
                 AppSession.Type(app.Find<Entry>("entryAddress"), "http://127.0.0.1/");
-                AppSession.Until(() => app.Message == "Unable to load");
+                AppSession.Until(() => app.Message == "Protocol not supported");
             }
         }
 
@@ -175,6 +175,12 @@ namespace FTP_Manager.Tests
                 app.Connect("127.0.0.1");
                 Assert.Equal("ftps://127.0.0.1/", app.Find<Entry>("entryAddress").Text);
                 Assert.Equal("docs a.txt", app.Listed);
+
+                // The certificate names 127.0.0.1, so it is rejected for localhost: Auto connect doesn't fall back to plain ftp.
+                app.Setting<Switch>("switchIsAutoConnect").IsToggled = true;
+                app.Back();
+                app.Connect("localhost");
+                Assert.Equal("Unable to load", app.Message);
             }
         }
 
