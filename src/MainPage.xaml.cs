@@ -192,22 +192,22 @@ namespace FTP_Manager
         /// </summary>
         private Task OnMainThread(Action action)
         {
-            var taskCompletation = new TaskCompletionSource<bool>();
+            var taskCompletion = new TaskCompletionSource<bool>();
 
             Device.BeginInvokeOnMainThread(() =>
             {
                 try
                 {
                     action();
-                    taskCompletation.SetResult(true);
+                    taskCompletion.SetResult(true);
                 }
                 catch (Exception exception)
                 {
-                    taskCompletation.SetException(exception);
+                    taskCompletion.SetException(exception);
                 }
             });
 
-            return taskCompletation.Task;
+            return taskCompletion.Task;
         }
         
         /// <summary>
@@ -292,7 +292,7 @@ namespace FTP_Manager
         /// Resets the loading view so the next operation starts with empty text and a hidden but
         /// enabled cancel button.
         /// </summary>
-        private void UlockLoadingUISafe()
+        private void UnlockLoadingUISafe()
         {
             OnMainThread(() =>
             {
@@ -874,7 +874,7 @@ namespace FTP_Manager
                 {
                     // The loading view is reset here, before the relisting below replaces it.
                     UnlockUISafe();
-                    UlockLoadingUISafe();
+                    UnlockLoadingUISafe();
                     UnlockCancelUISafe();
                 }
 
@@ -1002,7 +1002,7 @@ namespace FTP_Manager
                 finally
                 {
                     UnlockUISafe();
-                    UlockLoadingUISafe();
+                    UnlockLoadingUISafe();
                     UnlockCancelUISafe();
                 }
 
@@ -1078,7 +1078,7 @@ namespace FTP_Manager
                 finally
                 {
                     UnlockUISafe();
-                    UlockLoadingUISafe();
+                    UnlockLoadingUISafe();
                     UnlockCancelUISafe();
                 }
 
@@ -1151,7 +1151,7 @@ namespace FTP_Manager
                         finally
                         {
                             UnlockUISafe();
-                            UlockLoadingUISafe();
+                            UnlockLoadingUISafe();
                             UnlockCancelUISafe();
                         }
 
@@ -1242,7 +1242,7 @@ namespace FTP_Manager
                         finally
                         {
                             UnlockUISafe();
-                            UlockLoadingUISafe();
+                            UnlockLoadingUISafe();
                             UnlockCancelUISafe();
                         }
 

@@ -44,9 +44,9 @@ namespace FTP_Manager.Pages {
         public LoginPage() {
             this.InitializeComponent();
             // Load credentials
-            System.Net.NetworkCredential newCerdential = Credential;
-            entryLogin.Text = newCerdential.UserName;
-            entryPassword.Text = newCerdential.Password;
+            System.Net.NetworkCredential credential = Credential;
+            entryLogin.Text = credential.UserName;
+            entryPassword.Text = credential.Password;
         }
         
         /// <summary>

@@ -224,28 +224,28 @@ namespace FTP_Manager.Utilities
                         continue;
                     
 
-                    NetworkResource buff = null;
+                    NetworkResource resource = null;
 
                     //Check Directory
                     if(i.Type == FtpFileSystemObjectType.File)
                     {
                         //Create file
-                        buff = NetworkResource.File(i.FullName, i.Size);
+                        resource = NetworkResource.File(i.FullName, i.Size);
 
                         //Add file
-                        item.Resources.Add(buff);
+                        item.Resources.Add(resource);
                     }
                     else if(i.Type == FtpFileSystemObjectType.Directory)
                     {
                         //Create folder
-                        buff = NetworkResource.Folder(i.FullName);
+                        resource = NetworkResource.Folder(i.FullName);
 
                         //Add folder
-                        item.Resources.Add(buff);
+                        item.Resources.Add(resource);
 
 
                         //Recursion
-                        client.ListItems(buff, i.FullName, isHiddenFiles, token);
+                        client.ListItems(resource, i.FullName, isHiddenFiles, token);
                     }
                 }
             }
@@ -285,7 +285,7 @@ namespace FTP_Manager.Utilities
             }
         }
 
-        public static void Copy(this FtpClient client, string sourcePath, string destDirPath, bool isHideddenFile, CancellationToken token)
+        public static void Copy(this FtpClient client, string sourcePath, string destDirPath, bool isHiddenFiles, CancellationToken token)
         {   
             FtpListItem itemSource = client.GetObjectInfo(sourcePath);
             NetworkResource sourceNetRes = null;
@@ -301,7 +301,7 @@ namespace FTP_Manager.Utilities
                 sourceNetRes = NetworkResource.File(itemSource.FullName, itemSource.Size);
             }
 
-            client.ListItems(sourceNetRes, itemSource.FullName, isHideddenFile, token);
+            client.ListItems(sourceNetRes, itemSource.FullName, isHiddenFiles, token);
 
             //Copy
             client.Copy(sourceNetRes, sourcePath, destDirPath, token);

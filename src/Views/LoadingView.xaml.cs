@@ -146,17 +146,17 @@ namespace FTP_Manager.Views {
 		/// has run, and it faults instead of completing if the action throws.
 		/// </summary>
 		Task OnMainThread(Action action) {
-			var taskCompletation = new TaskCompletionSource<bool>();
+			var taskCompletion = new TaskCompletionSource<bool>();
 			Device.BeginInvokeOnMainThread(() => {
 				try {
 					action();
-					taskCompletation.SetResult(true);
+					taskCompletion.SetResult(true);
 				}
 				catch (Exception e) {
-					taskCompletation.SetException(e);
+					taskCompletion.SetException(e);
 				}
 			});
-			return taskCompletation.Task;
+			return taskCompletion.Task;
 		}
 		
 		public LoadingView() {

@@ -38,17 +38,17 @@ namespace FTP_Manager.Views {
 		/// Runs the action on the UI thread and faults the returned task if the action throws.
 		/// </summary>
 		Task OnMainThread(Action action) {
-			var taskCompletation = new TaskCompletionSource<bool> ();
+			var taskCompletion = new TaskCompletionSource<bool> ();
 			Device.BeginInvokeOnMainThread (() => {
 				try {
 					action ();
-					taskCompletation.SetResult (true);
+					taskCompletion.SetResult (true);
 				}
 				catch (Exception e) {
-					taskCompletation.SetException (e);
+					taskCompletion.SetException (e);
 				}
 			});
-			return taskCompletation.Task;
+			return taskCompletion.Task;
 		}
 		
 		public MessageView() {
