@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using FluentFTP;
-using Android.OS;
-using Java.IO;
 using Xamarin.Forms;
 using FTP_Manager.Pages;
 using FTP_Manager.Utilities;

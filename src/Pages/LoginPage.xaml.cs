@@ -1,5 +1,4 @@
 namespace FTP_Manager.Pages {
-    using FTP_Manager;
     using System;
     using System.Reflection;
     using Xamarin.Forms;

@@ -1,8 +1,3 @@
-using System.CodeDom.Compiler;
-using Microsoft.Win32.SafeHandles;
-using System.Security.Cryptography.X509Certificates;
-using FluentFTP;
-using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace FTP_Manager.Views {
 	[XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,9 +1,5 @@
-using System.CodeDom.Compiler;
-using Microsoft.Win32.SafeHandles;
 using System;
 using System.Threading.Tasks;
-using System.Security.Cryptography.X509Certificates;
-using FluentFTP;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace FTP_Manager.Views {
