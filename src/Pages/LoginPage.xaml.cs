@@ -107,7 +107,7 @@ namespace FTP_Manager.Pages {
             // Save it
             LoginPage.Save(new System.Net.NetworkCredential(entryLogin.Text, entryPassword.Text));
             // Complete
-            if ((Complete != null)) {
+            if (Complete != null) {
                 Complete(ButtonType.Ok);
             }
         }
@@ -119,7 +119,7 @@ namespace FTP_Manager.Pages {
         /// <param name="e"></param>
         private void buttonCancel_Clicked(object sender, EventArgs e) {
             // Complete
-            if ((Complete != null)) {
+            if (Complete != null) {
                 Complete(ButtonType.Cancel);
             }
         }
@@ -133,115 +133,106 @@ namespace FTP_Manager.Pages {
             // Save it
             LoginPage.Save(new System.Net.NetworkCredential(entryLogin.Text, entryPassword.Text));
             // Complete
-            if ((Complete != null)) {
+            if (Complete != null) {
                 Complete(ButtonType.Ok);
             }
         }
         
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
         private void InitializeComponent() {
-            if ((global::Xamarin.Forms.Internals.ResourceLoader.ResourceProvider != null)) {
+            if (global::Xamarin.Forms.Internals.ResourceLoader.ResourceProvider != null) {
                 var resourceLoader = global::Xamarin.Forms.Internals.ResourceLoader.ResourceProvider(typeof(global::FTP_Manager.Pages.LoginPage).GetTypeInfo().Assembly.GetName(), "Pages/LoginPage.xaml");
-                if ((resourceLoader != null)) {
+                if (resourceLoader != null) {
                     this.__InitComponentRuntime();
                     return;
                 }
             }
-            if ((global::Xamarin.Forms.Xaml.Internals.XamlLoader.XamlFileProvider != null)) {
+            if (global::Xamarin.Forms.Xaml.Internals.XamlLoader.XamlFileProvider != null) {
                 var resourceLoader = global::Xamarin.Forms.Xaml.Internals.XamlLoader.XamlFileProvider(this.GetType());
-                if ((resourceLoader != null)) {
+                if (resourceLoader != null) {
                     this.__InitComponentRuntime();
                     return;
                 }
             }
-            Label __label1 = new Label();
-            Label __label2 = new Label();
+            Label labelTitle = new Label();
+            Label labelLogin = new Label();
             global::Xamarin.Forms.Entry entryLogin = new global::Xamarin.Forms.Entry();
-            Label __label3 = new Label();
+            Label labelPassword = new Label();
             global::Xamarin.Forms.Entry entryPassword = new global::Xamarin.Forms.Entry();
-            StackLayout __stackLayout1 = new StackLayout();
+            StackLayout stackLayoutButtons = new StackLayout();
             Button buttonCancel = new Button();
             Button buttonOk = new Button();
-            StackLayout __stackLayout2 = new StackLayout();
-            StackLayout __stackLayout3 = new StackLayout();
-            StackLayout __stackLayout4 = new StackLayout();
-            global::FTP_Manager.Pages.LoginPage loginPage = this;
+            StackLayout stackLayoutContent = new StackLayout();
+            StackLayout stackLayoutPage = new StackLayout();
+            StackLayout stackLayoutFields = new StackLayout();
             global::Xamarin.Forms.Internals.NameScope nameScope = new global::Xamarin.Forms.Internals.NameScope();
-            global::Xamarin.Forms.Internals.NameScope.SetNameScope(loginPage, nameScope);
+            global::Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
             ((global::Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("entryLogin", entryLogin);
-            if ((entryLogin.StyleId == null)) {
+            if (entryLogin.StyleId == null) {
                 entryLogin.StyleId = "entryLogin";
             }
             ((global::Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("entryPassword", entryPassword);
-            if ((entryPassword.StyleId == null)) {
+            if (entryPassword.StyleId == null) {
                 entryPassword.StyleId = "entryPassword";
             }
             ((global::Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("buttonCancel", buttonCancel);
-            if ((buttonCancel.StyleId == null)) {
+            if (buttonCancel.StyleId == null) {
                 buttonCancel.StyleId = "buttonCancel";
             }
             ((global::Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("buttonOk", buttonOk);
-            if ((buttonOk.StyleId == null)) {
+            if (buttonOk.StyleId == null) {
                 buttonOk.StyleId = "buttonOk";
             }
             this.entryLogin = entryLogin;
             this.entryPassword = entryPassword;
             this.buttonCancel = buttonCancel;
             this.buttonOk = buttonOk;
-            __label1.SetValue(VisualElement.BackgroundColorProperty, new Color(0.250980406999588D, 0.250980406999588D, 0.250980406999588D, 1D));
-            __label1.SetValue(VisualElement.HeightRequestProperty, 40D);
-            __label1.SetValue(Label.HorizontalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
-            __label1.SetValue(Label.VerticalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
-            global::Xamarin.Forms.Label __parentObject1 = __label1;
-            global::Xamarin.Forms.BindableProperty __parentPropertyKey1 = Label.FontSizeProperty;
-            global::Xamarin.Forms.FontSizeConverter __fontSizeConverter1 = new global::Xamarin.Forms.FontSizeConverter();
-            string __parentPropertyValue = "18";
-            global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider __parentObject = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
-            global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider __parentObject0 = __parentObject;
-            global::System.Type __parentPropertyKey = typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget);
-            object[] __parentRootObjects = new object[3];
-            __parentRootObjects[0] = __label1;
-            __parentRootObjects[1] = __stackLayout3;
-            __parentRootObjects[2] = loginPage;
-            global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider __parentPropertyValue0 = new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(__parentRootObjects, Label.FontSizeProperty, nameScope);
-            object __parentObject1_1 = __parentPropertyValue0;
-            __parentObject0.Add(__parentPropertyKey, __parentPropertyValue0);
-            __parentObject.Add(typeof(global::Xamarin.Forms.Xaml.IReferenceProvider), __parentObject1_1);
-            global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider __parentObject1_0 = __parentObject;
-            global::System.Type __parentPropertyKey0 = typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver);
+            labelTitle.SetValue(VisualElement.BackgroundColorProperty, new Color(0.250980406999588D, 0.250980406999588D, 0.250980406999588D, 1D));
+            labelTitle.SetValue(VisualElement.HeightRequestProperty, 40D);
+            labelTitle.SetValue(Label.HorizontalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+            labelTitle.SetValue(Label.VerticalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+            global::Xamarin.Forms.FontSizeConverter fontSizeConverter = new global::Xamarin.Forms.FontSizeConverter();
+            global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider serviceProvider = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
+            object[] parentObjects = new object[3];
+            parentObjects[0] = labelTitle;
+            parentObjects[1] = stackLayoutPage;
+            parentObjects[2] = this;
+            global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider valueTargetProvider = new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(parentObjects, Label.FontSizeProperty, nameScope);
+            serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), valueTargetProvider);
+            serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IReferenceProvider), valueTargetProvider);
             global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver xmlNamespaceResolver = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             xmlNamespaceResolver.Add("", "http://xamarin.com/schemas/2014/forms");
             xmlNamespaceResolver.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
-            __parentObject1_0.Add(__parentPropertyKey0, new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(xmlNamespaceResolver, typeof(global::FTP_Manager.Pages.LoginPage).GetTypeInfo().Assembly));
-            __parentObject.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(7, 129)));
-            __label1.SetValue(__parentPropertyKey1, ((global::Xamarin.Forms.IExtendedTypeConverter)__fontSizeConverter1).ConvertFromInvariantString(__parentPropertyValue, __parentObject));
-            __label1.SetValue(Label.TextProperty, "Login");
-            __label1.SetValue(Label.TextColorProperty, Color.White);
-            __stackLayout3.Children.Add(__label1);
-            __stackLayout2.SetValue(global::Xamarin.Forms.Layout.PaddingProperty, new Thickness(5D));
-            __label2.SetValue(View.MarginProperty, new Thickness(3D, 0D, 0D, 0D));
-            __label2.SetValue(Label.TextProperty, "Login:");
-            __stackLayout4.Children.Add(__label2);
+            serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(xmlNamespaceResolver, typeof(global::FTP_Manager.Pages.LoginPage).GetTypeInfo().Assembly));
+            serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(7, 129)));
+            labelTitle.SetValue(Label.FontSizeProperty, ((global::Xamarin.Forms.IExtendedTypeConverter)fontSizeConverter).ConvertFromInvariantString("18", serviceProvider));
+            labelTitle.SetValue(Label.TextProperty, "Login");
+            labelTitle.SetValue(Label.TextColorProperty, Color.White);
+            stackLayoutPage.Children.Add(labelTitle);
+            stackLayoutContent.SetValue(global::Xamarin.Forms.Layout.PaddingProperty, new Thickness(5D));
+            labelLogin.SetValue(View.MarginProperty, new Thickness(3D, 0D, 0D, 0D));
+            labelLogin.SetValue(Label.TextProperty, "Login:");
+            stackLayoutFields.Children.Add(labelLogin);
             entryLogin.SetValue(InputView.IsSpellCheckEnabledProperty, false);
-            __stackLayout4.Children.Add(entryLogin);
-            __label3.SetValue(View.MarginProperty, new Thickness(3D, 0D, 0D, 0D));
-            __label3.SetValue(Label.TextProperty, "Password:");
-            __stackLayout4.Children.Add(__label3);
+            stackLayoutFields.Children.Add(entryLogin);
+            labelPassword.SetValue(View.MarginProperty, new Thickness(3D, 0D, 0D, 0D));
+            labelPassword.SetValue(Label.TextProperty, "Password:");
+            stackLayoutFields.Children.Add(labelPassword);
             entryPassword.SetValue(InputView.IsSpellCheckEnabledProperty, false);
             entryPassword.SetValue(Entry.IsPasswordProperty, true);
             entryPassword.Completed += new System.EventHandler(this.entryPassword_Complete);
-            __stackLayout4.Children.Add(entryPassword);
-            __stackLayout2.Children.Add(__stackLayout4);
-            __stackLayout1.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
+            stackLayoutFields.Children.Add(entryPassword);
+            stackLayoutContent.Children.Add(stackLayoutFields);
+            stackLayoutButtons.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
             buttonCancel.SetValue(Button.TextProperty, "Cancel");
             buttonCancel.Clicked += new System.EventHandler(this.buttonCancel_Clicked);
-            __stackLayout1.Children.Add(buttonCancel);
+            stackLayoutButtons.Children.Add(buttonCancel);
             buttonOk.SetValue(Button.TextProperty, "Save");
             buttonOk.Clicked += new System.EventHandler(this.buttonOk_Clicked);
-            __stackLayout1.Children.Add(buttonOk);
-            __stackLayout2.Children.Add(__stackLayout1);
-            __stackLayout3.Children.Add(__stackLayout2);
-            ((Xamarin.Forms.ContentPage)(loginPage)).Content = __stackLayout3;
+            stackLayoutButtons.Children.Add(buttonOk);
+            stackLayoutContent.Children.Add(stackLayoutButtons);
+            stackLayoutPage.Children.Add(stackLayoutContent);
+            this.Content = stackLayoutPage;
         }
         
         private void __InitComponentRuntime() {
