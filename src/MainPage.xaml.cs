@@ -1020,7 +1020,7 @@ namespace FTP_Manager
                     LockLoadingUISafe();
 
                     // Downloads go to the public Downloads folder on external storage.
-                    var directory = Android.OS.Environment.GetExternalStoragePublicDirectory((Android.OS.Environment.DirectoryDownloads)).AbsolutePath;
+                    var directory = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
 
                     foreach (FileSystemItem item in _ftpView.FileSystemView.SelectedItems)
                     {
